@@ -141,6 +141,8 @@ namespace ComputerUsageTracker
                 }
             }
             WeekUsage = 0;
+            // The chart's scale is at least 8 hours and grows to the week's longest day.
+            MaxHours = 8;
             for (int i = 0; i < 7; i++)
             {
                 int IUsage = 0;
@@ -162,10 +164,6 @@ namespace ComputerUsageTracker
                 if (MaxHours < ReportUsageTimeSpan[i].TotalHours)
                 {
                     MaxHours = (int)(ReportUsageTimeSpan[i].TotalHours);
-                }
-                else
-                {
-                    MaxHours = 8;
                 }
                 WeekUsage += IUsage;
             }

@@ -47,14 +47,17 @@ namespace ComputerUsageTracker.Tests
         }
 
         /// <summary>
-        /// Writes a summary file: one tableDays element per day, with usageDate and usage in seconds.
+        /// Writes a summary file: one tableDays element per day, with usageDate, usage in seconds
+        /// and, where one is given, Comments.
         /// </summary>
-        protected void WriteSummary(string user, bool encrypted, params object[] daysAndSeconds)
+        protected void WriteSummary(string user, bool encrypted, params object[] dayUsageComment)
         {
             StringBuilder xml = new StringBuilder("<NewDataSet>");
-            for (int i = 0; i < daysAndSeconds.Length; i += 2)
+            for (int i = 0; i < dayUsageComment.Length; i += 3)
             {
-                xml.Append("<tableDays><usageDate>" + Date((DateTime)daysAndSeconds[i]) + "</usageDate><usage>" + daysAndSeconds[i + 1] + "</usage></tableDays>");
+                xml.Append("<tableDays><usageDate>" + Date((DateTime)dayUsageComment[i]) + "</usageDate><usage>" + dayUsageComment[i + 1] + "</usage>");
+                xml.Append(dayUsageComment[i + 2] == null ? "" : "<Comments>" + dayUsageComment[i + 2] + "</Comments>");
+                xml.Append("</tableDays>");
             }
             string text = xml.Append("</NewDataSet>").ToString();
             File.WriteAllText(Path.Combine(DataDir, user + ".xml"), encrypted ? EncryptHelper.EncryptString(text, Key) : text);

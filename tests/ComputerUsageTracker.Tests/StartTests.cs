@@ -9,7 +9,7 @@ namespace ComputerUsageTracker.Tests
         [Test]
         public void EachButtonOfTheMainWindowOpensItsScreen()
         {
-            WriteSummary(User, true, DateTime.Today, 3600);
+            WriteSummary(User, true, DateTime.Today, 3600, null);
 
             Assert.AreEqual(60, Main.IdleTimeSecs);
             Assert.AreEqual("Weekly Usage Report", Text(Open<frmReport>(Main, "btnUsageReport"), "label1"));
