@@ -301,6 +301,7 @@ namespace ComputerUsageTracker
             appTotalUsage.Clear();
             StartTimeId = -1;
             EndTimeId = -1;
+            csvStrDetails = "";
             ds = null;
             // newDoc is overwritten, so the file is read again on every call whatever the caller
             // passes. Sorting and day changes therefore always start from the data on disk.
@@ -793,7 +794,7 @@ namespace ComputerUsageTracker
             dlg.FileName = lblTitle.Text + " " + dpReport.Value.Year.ToString("D4") + "-" + dpReport.Value.Month.ToString("D2") + "-" + dpReport.Value.Day.ToString("D2") + ".csv";
             if(dlg.ShowDialog()== DialogResult.OK)
             {
-                // Writes the accumulated CSV text as it stands, with no header row.
+                // Writes the CSV rows of the day shown, with no header row.
                 System.IO.File.WriteAllText(dlg.FileName, csvStrDetails);
             }
 
