@@ -831,11 +831,12 @@ namespace ComputerUsageTracker
 
                 for (int k = 0; k < lstUserName.Count; k++)
                 {
-                    // Per-user start and end sums are reset for each user, while the global sums
-                    // keep adding across all users for the average labels.
+                    // Per-user start and end sums and the total are reset for each user, while the
+                    // global sums keep adding across all users for the average labels.
                     UserStartTimes = 0;
                     UserEndTimes = 0;
                     UserStartTimesCount = 0;
+                    TotalUsageTime = 0;
                     GetReportUsage(true, dtcur, lstUserDomainName[k], lstMachineName[k], lstUserName[k]);
                     GetReportApps(dtcur);
 
@@ -874,6 +875,7 @@ namespace ComputerUsageTracker
                     UserStartTimes = 0;
                     UserEndTimes = 0;
                     UserStartTimesCount = 0;
+                    TotalUsageTime = 0;
                     GetReportUsage(true, dtcur, lstUserDomainName[k], lstMachineName[k], lstUserName[k]);
                     GetReportApps(dtcur);
 
@@ -905,13 +907,14 @@ namespace ComputerUsageTracker
                 UserStartTimes = 0;
                 UserEndTimes = 0;
                 UserStartTimesCount = 0;
+                // The single-user view reads index 0, so the lists hold only this period's entry.
+                lstUserStartTime.Clear();
+                lstUserEndTime.Clear();
                 GetReportUsage(true, dtcur, UserDomainName, MachineName, UserName);
                 GetReportApps(dtcur);
 
                 if (UserStartTimesCount == 0)
                 {
-                    // The single-user view always reads index 0, but this list is not cleared on
-                    // this path; it only grows, so index 0 stays the first result.
                     lstUserStartTime.Add(0);
                     lstUserEndTime.Add(0);
                 }
@@ -930,8 +933,7 @@ namespace ComputerUsageTracker
                 DrawReportUsage();
             }
 
-            // The average labels are only updated when at least one day file was read; otherwise
-            // they keep their previous text.
+            // With no day file read, the average labels show "0", as the totals do.
             if (StartTimesCount > 0)
             {
                 decimal idt = frmMain.Instance.IdleTimeSecs;
@@ -954,6 +956,11 @@ namespace ComputerUsageTracker
 
                 decimal avgEndTime1 = avgEndTime + seconds;
                 lblAverageUsageEndTime.Text = UsageToString((int) avgEndTime1);
+            }
+            else
+            {
+                lblAverageUsageStartTime.Text = "0";
+                lblAverageUsageEndTime.Text = "0";
             }
         }
 
@@ -1058,11 +1065,10 @@ namespace ComputerUsageTracker
                 // no larger than the one before.
                 for (int j = 0; (j < newN) && (j < appFilepaths.Count); j++)
                 {
-                    max = 0;
+                    max = -1;
                     for (int i = 0; i < appTotalTimes.Count; i++)
                     {
-                        // Only times strictly greater than zero can win; if every remaining app
-                        // has zero ticks, index keeps its last value and that app is added again.
+                        // max starts below zero, so apps with zero ticks are picked in their turn.
                         if ((appTotalTimes[i] > max) && (appTotalTimes[i] <= oldmax) &&
                             (appTopFilepaths.IndexOf(appFilepaths[i]) < 0))
                         {
@@ -1109,7 +1115,7 @@ namespace ComputerUsageTracker
                 int oldIndex = index;
                 for (int j = 0; (j < newN) && (j < appFilepaths.Count); j++)
                 {
-                    max = 0;
+                    max = -1;
                     for (int i = 0; i < appTotalTimes.Count; i++)
                     {
                         if ((appTotalTimes[i] > max) && (appTotalTimes[i] <= oldmax) &&
@@ -1275,8 +1281,10 @@ namespace ComputerUsageTracker
         private void dpReport_ValueChanged(object sender, EventArgs e)
         {
             if (InGetUsage) return;
+            InGetUsage = true;
             FirstReportDay = dpReport.Value;
             ShowReport(FirstReportDay);
+            InGetUsage = false;
         }
 
         /// <summary>
