@@ -772,11 +772,13 @@ namespace ComputerUsageTracker
             if (InLoading)
                 return;
 
+            InLoading = true;
             // The picker gives only a date. The time part is set to the configured day start.
             ReportDay = new DateTime(dpReport.Value.Year, dpReport.Value.Month, dpReport.Value.Day, ComputerUsageTracker.Properties.Settings.Default.DayStartHours, ComputerUsageTracker.Properties.Settings.Default.DayStartMins, 0);
             GetReportUsage(false, ReportDay, UserDomainName, MachineName, UserName);
             pic.Image = null;
             DrawReportUsage();
+            InLoading = false;
         }
 
         private void btnClose_Click(object sender, EventArgs e)

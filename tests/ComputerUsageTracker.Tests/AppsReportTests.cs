@@ -111,7 +111,8 @@ namespace ComputerUsageTracker.Tests
             frmAppsReport apps = OpenApps();
             ((ComboBox)Control(apps, "cmbSort")).SelectedIndex = 3;
             Click(apps, "btnNext");
-            Click(apps, "btnPrevious");
+            // A day picked in the calendar keeps the time of the day shown before.
+            ((DateTimePicker)Control(apps, "dpReport")).Value = Day.AddHours(9);
             string csv = Path.Combine(DataDir, "apps.csv");
             string xlsx = Path.Combine(DataDir, "apps.xlsx");
 
