@@ -1427,6 +1427,7 @@ namespace ComputerUsageTracker
 
         private void cmbSort_SelectedIndexChanged(object sender, EventArgs e)
         {
+            if (InGetUsage) return;
             InGetUsage = true;
             TotalUsageTime = 0;
             ShowReport(FirstReportDay);

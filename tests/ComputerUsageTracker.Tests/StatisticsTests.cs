@@ -60,7 +60,11 @@ namespace ComputerUsageTracker.Tests
             DateTime weekStart = Month.AddDays(3);
             while (weekStart.DayOfWeek != System.Globalization.DateTimeFormatInfo.CurrentInfo.FirstDayOfWeek) weekStart = weekStart.AddDays(-1);
 
-            frmStatistics statistics = OpenOn("btnWeekStatistics", Month.AddDays(3));
+            WriteDay(User, DateTime.Today, new[] { Apps[1] }, Slots(60, 100, 1));
+            frmStatistics statistics = Open<frmStatistics>(Main, "btnWeekStatistics");
+            Assert.AreEqual(40, Get<int>(statistics, "TotalUsageTime"));
+
+            ((DateTimePicker)Control(statistics, "dpReport")).Value = Month.AddDays(3);
 
             Assert.AreEqual(weekStart, ((DateTimePicker)Control(statistics, "dpReport")).Value.Date);
             Assert.AreEqual("Total Week Usage : ", Text(statistics, "lblTotalMonthDesc"));
