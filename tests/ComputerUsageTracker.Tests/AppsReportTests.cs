@@ -30,7 +30,7 @@ namespace ComputerUsageTracker.Tests
         frmAppsReport OpenApps()
         {
             frmReport report = Open<frmReport>(Main, "btnUsageReport");
-            ((DateTimePicker)Control(report, "dpReport")).Value = Day;
+            Picker(report).Value = Day;
             return Open<frmAppsReport>(report, "btnApplicationUsage");
         }
 
@@ -85,7 +85,7 @@ namespace ComputerUsageTracker.Tests
             Click(apps, "btnPrevious");
             Assert.AreEqual(3, Names(apps).Length);
 
-            ((DateTimePicker)Control(apps, "dpReport")).Value = Day.AddDays(2);
+            Picker(apps).Value = Day.AddDays(2);
             Assert.IsEmpty(Names(apps));
             Assert.IsNull(Get<object>(apps, "ds"));
             Assert.AreEqual(90, Get<PictureBox>(apps, "pic").Image.Height);
@@ -112,7 +112,7 @@ namespace ComputerUsageTracker.Tests
             ((ComboBox)Control(apps, "cmbSort")).SelectedIndex = 3;
             Click(apps, "btnNext");
             // A day picked in the calendar keeps the time of the day shown before.
-            ((DateTimePicker)Control(apps, "dpReport")).Value = Day.AddHours(9);
+            Picker(apps).Value = Day.AddHours(9);
             string csv = Path.Combine(DataDir, "apps.csv");
             string xlsx = Path.Combine(DataDir, "apps.xlsx");
 

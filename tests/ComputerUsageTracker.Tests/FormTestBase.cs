@@ -105,6 +105,11 @@ namespace ComputerUsageTracker.Tests
             return form.Controls.Find(name, true).Single();
         }
 
+        protected static DateTimePicker Picker(Form form)
+        {
+            return (DateTimePicker)Control(form, "dpReport");
+        }
+
         protected static string Text(Form form, string name)
         {
             return Control(form, name).Text;

@@ -21,7 +21,7 @@ namespace ComputerUsageTracker.Tests
         frmReport OpenWeek(DateTime first)
         {
             frmReport report = OpenReport();
-            ((DateTimePicker)Control(report, "dpReport")).Value = first;
+            Picker(report).Value = first;
             return report;
         }
 
@@ -85,7 +85,7 @@ namespace ComputerUsageTracker.Tests
 
             Click(report, "btnPrevious");
             Assert.AreEqual("01:00:00", Text(report, "lblWeekUsage"));
-            Assert.AreEqual(Picked, ((DateTimePicker)Control(report, "dpReport")).Value.Date);
+            Assert.AreEqual(Picked, Picker(report).Value.Date);
 
             Click(report, "btnNext");
             Click(report, "btnNext");
@@ -115,13 +115,12 @@ namespace ComputerUsageTracker.Tests
             frmReport report = OpenWeek(Picked);
 
             Mouse(Control(report, "pic"), "OnMouseClick", Bar(report, 2));
-            Click(report, "btnApplicationUsage");
-            Assert.AreEqual(Picked.AddDays(2), ((DateTimePicker)Control(Application.OpenForms[Application.OpenForms.Count - 1], "dpReport")).Value.Date);
+            Assert.AreEqual(Picked.AddDays(2), Picker(Open<frmAppsReport>(report, "btnApplicationUsage")).Value.Date);
 
             Mouse(Control(report, "pic"), "OnMouseDoubleClick", Bar(report, 4), 2);
             Form apps = Application.OpenForms[Application.OpenForms.Count - 1];
             Assert.IsInstanceOf<frmAppsReport>(apps);
-            Assert.AreEqual(Picked.AddDays(4), ((DateTimePicker)Control(apps, "dpReport")).Value.Date);
+            Assert.AreEqual(Picked.AddDays(4), Picker(apps).Value.Date);
         }
 
         [Test]

@@ -30,7 +30,7 @@ namespace ComputerUsageTracker.Tests
         frmStatistics OpenOn(string button, DateTime day)
         {
             frmStatistics statistics = Open<frmStatistics>(Main, button);
-            ((DateTimePicker)Control(statistics, "dpReport")).Value = day;
+            Picker(statistics).Value = day;
             return statistics;
         }
 
@@ -44,7 +44,7 @@ namespace ComputerUsageTracker.Tests
         {
             frmStatistics statistics = OpenOn("btnMonthStatistics", Month.AddDays(19));
 
-            Assert.AreEqual(Month, ((DateTimePicker)Control(statistics, "dpReport")).Value.Date);
+            Assert.AreEqual(Month, Picker(statistics).Value.Date);
             Assert.AreEqual("04:30:00", Text(statistics, "lblMonhTotal"));
             Assert.AreEqual("01:30:00", Text(statistics, "lblMonthAverage"));
             Assert.AreEqual("09:00:00", Text(statistics, "lblAverageUsageStartTime"));
@@ -64,9 +64,9 @@ namespace ComputerUsageTracker.Tests
             frmStatistics statistics = Open<frmStatistics>(Main, "btnWeekStatistics");
             Assert.AreEqual(40, Get<int>(statistics, "TotalUsageTime"));
 
-            ((DateTimePicker)Control(statistics, "dpReport")).Value = Month.AddDays(3);
+            Picker(statistics).Value = Month.AddDays(3);
 
-            Assert.AreEqual(weekStart, ((DateTimePicker)Control(statistics, "dpReport")).Value.Date);
+            Assert.AreEqual(weekStart, Picker(statistics).Value.Date);
             Assert.AreEqual("Total Week Usage : ", Text(statistics, "lblTotalMonthDesc"));
             Assert.AreEqual("03:00:00", Text(statistics, "lblMonhTotal"));
             Assert.AreEqual("01:30:00", Text(statistics, "lblMonthAverage"));
