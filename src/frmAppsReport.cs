@@ -517,6 +517,7 @@ namespace ComputerUsageTracker
                 return;
 
             pic.Image = null;
+            PixelTimes.Clear();
             pic.Width = flowLayoutPanel1.Width - 32;
             pic.Height = 100;
             pic.SizeMode = PictureBoxSizeMode.Normal;

@@ -25,12 +25,12 @@ namespace ComputerUsageTracker.Tests
         }
 
         /// <summary>
-        /// Opens the usage report on the day, which selects it, and its application usage.
+        /// Opens the usage report on a day, which selects it, and its application usage.
         /// </summary>
-        frmAppsReport OpenApps()
+        frmAppsReport OpenApps(int daysFromDay = 0)
         {
             frmReport report = Open<frmReport>(Main, "btnUsageReport");
-            Picker(report).Value = Day;
+            Picker(report).Value = Day.AddDays(daysFromDay);
             return Open<frmAppsReport>(report, "btnApplicationUsage");
         }
 
@@ -94,13 +94,17 @@ namespace ComputerUsageTracker.Tests
         [Test]
         public void HoveringAGreenBarShowsTheClockTimeOfItsSlot()
         {
-            frmAppsReport apps = OpenApps();
+            // The day before has a shorter name, so its bars start further left and cover every
+            // pixel of the day's bars.
+            WriteDay(User, Day.AddDays(-1), new[] { "C:/x" }, Slots(0, 1440, 1));
+            frmAppsReport apps = OpenApps(-1);
+            Click(apps, "btnNext");
             PictureBox pic = Get<PictureBox>(apps, "pic");
             Bitmap image = (Bitmap)pic.Image;
 
-            int x = Get<Dictionary<int, decimal>>(apps, "PixelTimes").Keys.Min();
-            int y = Enumerable.Range(0, image.Height).First(row => image.GetPixel(x, row).ToArgb() == Color.ForestGreen.ToArgb());
-            Mouse(pic, "OnMouseMove", new Point(x, y));
+            Point bar = Enumerable.Range(0, image.Width).SelectMany(x => Enumerable.Range(0, image.Height).Select(y => new Point(x, y)))
+                .First(point => image.GetPixel(point.X, point.Y).ToArgb() == Color.ForestGreen.ToArgb());
+            Mouse(pic, "OnMouseMove", bar);
 
             Assert.AreEqual("08:00:00", Get<ToolTip>(apps, "ToolTip").GetToolTip(pic));
         }
