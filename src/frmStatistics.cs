@@ -158,8 +158,9 @@ namespace ComputerUsageTracker
 
         /// <summary>
         /// Loads the user's summary file, sets FirstReportDay to the start of the month or week,
-        /// and fills the total and average labels. With newDoc false the XmlDocument loaded earlier
-        /// is reused, so a user switch needs newDoc true.
+        /// and fills the total and average labels from the days of every user read since ShowReport
+        /// began. With newDoc false the XmlDocument loaded earlier is reused, so a user switch needs
+        /// newDoc true.
         /// </summary>
         void GetReportUsage(bool newDoc, DateTime dtstart, string userDomainName, string machineName, string username)
         {
@@ -216,9 +217,6 @@ namespace ComputerUsageTracker
                 
                 DateTime dtcur = dtfirst;
 
-                int nDays = 0;
-                int nTotalUsage = 0;
-
                 dpReport.Value = FirstReportDay;
 
                 while (true)
@@ -273,9 +271,6 @@ namespace ComputerUsageTracker
             else if (StatisticsType == StatisticsEnum.WeekStatistics ||
                      StatisticsType == StatisticsEnum.WeekStatisticsAllUsers)
             {
-                int nDays = 0;
-                int nTotalUsage = 0;
-
                 while (true)
                 {
                     // Steps back to the culture's first day of the week; with Monday first, a
@@ -807,6 +802,8 @@ namespace ComputerUsageTracker
         int StartTimes = 0;
         int EndTimes = 0;
         int StartTimesCount = 0;
+        int nDays = 0;
+        int nTotalUsage = 0;
 
         /// <summary>
         /// Rebuilds the whole report for the period containing dtcur. Every per-period accumulator
@@ -822,6 +819,8 @@ namespace ComputerUsageTracker
             StartTimes = 0;
             EndTimes = 0;
             StartTimesCount = 0;
+            nDays = 0;
+            nTotalUsage = 0;
 
             if (StatisticsType == StatisticsEnum.MonthStatisticsAllUsers)
             {

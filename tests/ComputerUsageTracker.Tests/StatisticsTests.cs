@@ -76,7 +76,7 @@ namespace ComputerUsageTracker.Tests
         }
 
         [Test]
-        public void AllUsersGetOneBlockEachWithTheirOwnTotals()
+        public void AllUsersGetOneBlockEachAndTheirSummedTotals()
         {
             frmStatistics month = OpenOn("btnMonthStatisticsAllUsers", Month);
             List<string> users = month.lstUserName;
@@ -86,12 +86,16 @@ namespace ComputerUsageTracker.Tests
             Assert.AreEqual(729, month.lstUserEndTime[users.IndexOf("alice")]);
             Assert.AreEqual(540, month.lstUserStartTime[users.IndexOf(Environment.UserName)]);
             Assert.AreEqual(users.Last() == "alice" ? 30 : 120, Get<int>(month, "TotalUsageTime"));
+            Assert.AreEqual("05:00:00", Text(month, "lblMonhTotal"));
+            Assert.AreEqual("01:15:00", Text(month, "lblMonthAverage"));
             Assert.Greater(Get<PictureBox>(month, "pic").Height, Control(month, "flowLayoutPanel1").ClientSize.Height);
 
             frmStatistics week = OpenOn("btnWeekStatisticsAllUsers", Month.AddDays(10));
             Assert.AreEqual(2, week.lstUserName.Count);
             Assert.AreEqual(0, week.lstUserStartTime[week.lstUserName.IndexOf("alice")]);
             Assert.AreEqual(week.lstUserName.Last() == "alice" ? 0 : 30, Get<int>(week, "TotalUsageTime"));
+            Assert.AreEqual("01:30:00", Text(week, "lblMonhTotal"));
+            Assert.AreEqual("01:30:00", Text(week, "lblMonthAverage"));
         }
 
         [Test]
