@@ -432,8 +432,8 @@ namespace ComputerUsageTracker
                 for (int i = 0; i < appFilenames.Count; i++)
                 {
                     // One CSV line per app, written in load order, before sorting: date, file
-                    // name, user-domain-machine, h:m:s, slot count and full path.
-                    csvStrDetails += dtstart.Year.ToString("D4") + "/" + dtstart.Month.ToString("D2") + "/" + dtstart.Day.ToString("D2") + "," + appFilenames[i] + "," + userInfo + "," + UsageToString(appTotalTimes[i]) + "," + appTotalTimes[i].ToString() + "," + appFilepaths[i] + "\r\n";
+                    // name, user-domain-machine, time, slot count and full path.
+                    csvStrDetails += dtstart.Year.ToString("D4") + "/" + dtstart.Month.ToString("D2") + "/" + dtstart.Day.ToString("D2") + "," + appFilenames[i] + "," + userInfo + "," + UsageToString(appTotalTimes[i] * frmMain.Instance.IdleTimeSecs) + "," + appTotalTimes[i].ToString() + "," + appFilepaths[i] + "\r\n";
                 }
 
                 appTotalUsage.Sort();

@@ -1043,12 +1043,11 @@ namespace ComputerUsageTracker
                 for (int i = 0; i < appFilenames.Count; i++)
                 {
                     // One summary CSV row per app: period start date, label, user, formatted time,
-                    // raw tick count and file path. The time is formatted from the raw tick count,
-                    // not multiplied by IdleTimeSecs.
+                    // raw tick count and file path.
                     csvStr += dtfirst.Year.ToString("D4") + "/" + dtfirst.Month.ToString("D2") + "/" +
                                 dtfirst.Day.ToString("D2")
                     + "," + TranslateHelper.Translate("Total Usage") + " " + appFilenames[i]
-                    + "," + user + "," + UsageToString(appTotalTimes[i]) + "," + appTotalTimes[i].ToString()
+                    + "," + user + "," + UsageToString(appTotalTimes[i] * frmMain.Instance.IdleTimeSecs) + "," + appTotalTimes[i].ToString()
                     + "," + appFilepaths[i] + "\r\n";
                 }
 
@@ -1103,7 +1102,7 @@ namespace ComputerUsageTracker
                     csvStr += FirstDayOfWeek.Year.ToString("D4") + "/" + FirstDayOfWeek.Month.ToString("D2") + "/" +
                                 FirstDayOfWeek.Day.ToString("D2")
                     + "," + TranslateHelper.Translate("Total Usage") + " " + appFilenames[i]
-                    + "," + user + "," + UsageToString(appTotalTimes[i]) + "," + appTotalTimes[i].ToString()
+                    + "," + user + "," + UsageToString(appTotalTimes[i] * frmMain.Instance.IdleTimeSecs) + "," + appTotalTimes[i].ToString()
                     + "," + appFilepaths[i] + "\r\n";
                 }
 
@@ -1267,7 +1266,7 @@ namespace ComputerUsageTracker
                     string user = UserName + "-" + UserDomainName + "-" + MachineName;
                     csvStrDetails += dtstart.Year.ToString("D4") + "/" + dtstart.Month.ToString("D2") + "/" + dtstart.Day.ToString("D2")
                     + "," + appFilenames[i]
-                    + "," + user + "," + UsageToString(appTimesCount[i]) + "," + appTimesCount[i].ToString()
+                    + "," + user + "," + UsageToString(appTimesCount[i] * frmMain.Instance.IdleTimeSecs) + "," + appTimesCount[i].ToString()
                     + "," + appFilepaths[i] + "\r\n";
                 }
             }
