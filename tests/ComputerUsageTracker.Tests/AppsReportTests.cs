@@ -124,12 +124,11 @@ namespace ComputerUsageTracker.Tests
             SaveAs(apps, "btnExportExcel", xlsx);
 
             string[] rows = File.ReadAllLines(csv);
-            string user = Environment.UserName + "-" + Environment.UserDomainName + "-" + Environment.MachineName;
             Assert.AreEqual(new[]
             {
-                "2025/03/03,editor.exe," + user + ",02:00:00,120,C:/Apps/editor.exe",
-                "2025/03/03,notepad.exe," + user + ",00:30:00,30,C:/Apps/notepad.exe",
-                "2025/03/03,browser.exe," + user + ",01:00:00,60,C:/Apps/browser.exe"
+                "2025/03/03,editor.exe," + CsvUser + ",02:00:00,120,C:/Apps/editor.exe",
+                "2025/03/03,notepad.exe," + CsvUser + ",00:30:00,30,C:/Apps/notepad.exe",
+                "2025/03/03,browser.exe," + CsvUser + ",01:00:00,60,C:/Apps/browser.exe"
             }, rows);
             using (ExcelPackage package = new ExcelPackage(new FileInfo(xlsx)))
             {

@@ -18,6 +18,10 @@ namespace ComputerUsageTracker.Tests
     {
         protected const string Key = "ENCRYPTION_KEY_PLACEHOLDER";
         protected static readonly string User = Environment.UserDomainName + "_" + Environment.MachineName + "_" + Environment.UserName;
+        /// <summary>
+        /// The user as the export rows name it.
+        /// </summary>
+        protected static readonly string CsvUser = Environment.UserName + "-" + Environment.UserDomainName + "-" + Environment.MachineName;
         protected string DataDir;
         protected frmMain Main;
 

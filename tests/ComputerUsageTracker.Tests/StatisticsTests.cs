@@ -73,8 +73,7 @@ namespace ComputerUsageTracker.Tests
             Assert.AreEqual("08:00:00", Text(statistics, "lblAverageUsageStartTime"));
             Assert.AreEqual("09:29:00", Text(statistics, "lblAverageUsageEndTime"));
             Assert.AreEqual(new[] { 0, 30, 90 }, Get<List<int>>(statistics, "appTopTotalTimes").ToArray());
-            string user = Environment.UserName + "-" + Environment.UserDomainName + "-" + Environment.MachineName;
-            StringAssert.Contains(",Total Usage editor.exe," + user + ",01:30:00,90,C:/Apps/editor.exe", Get<string>(statistics, "csvStr"));
+            StringAssert.Contains(",Total Usage editor.exe," + CsvUser + ",01:30:00,90,C:/Apps/editor.exe", Get<string>(statistics, "csvStr"));
         }
 
         [Test]
@@ -132,13 +131,12 @@ namespace ComputerUsageTracker.Tests
             SaveAs(statistics, "btnExportCSV", csv);
             SaveAs(statistics, "btnExportExcel", xlsx);
 
-            string user = Environment.UserName + "-" + Environment.UserDomainName + "-" + Environment.MachineName;
             string[] rows = File.ReadAllLines(csv);
             Assert.AreEqual(9, rows.Length);
-            Assert.AreEqual("2025/03/01,Total Usage editor.exe," + user + ",02:00:00,120,C:/Apps/editor.exe", rows[0]);
-            Assert.AreEqual("2025/03/01,Total Usage calc.exe," + user + ",00:00:00,0,C:/Apps/calc.exe", rows[2]);
-            Assert.AreEqual("2025/03/03,editor.exe," + user + ",01:30:00,90,C:/Apps/editor.exe", rows[3]);
-            Assert.AreEqual("2025/03/11,editor.exe," + user + ",00:30:00,30,C:/Apps/editor.exe", rows[6]);
+            Assert.AreEqual("2025/03/01,Total Usage editor.exe," + CsvUser + ",02:00:00,120,C:/Apps/editor.exe", rows[0]);
+            Assert.AreEqual("2025/03/01,Total Usage calc.exe," + CsvUser + ",00:00:00,0,C:/Apps/calc.exe", rows[2]);
+            Assert.AreEqual("2025/03/03,editor.exe," + CsvUser + ",01:30:00,90,C:/Apps/editor.exe", rows[3]);
+            Assert.AreEqual("2025/03/11,editor.exe," + CsvUser + ",00:30:00,30,C:/Apps/editor.exe", rows[6]);
             using (ExcelPackage package = new ExcelPackage(new FileInfo(xlsx)))
             {
                 ExcelWorksheet sheet = package.Workbook.Worksheets[1];
