@@ -1152,15 +1152,17 @@ namespace ComputerUsageTracker
 
                 if (ds.Tables["tableApps"] == null) return;
 
+                // An app id names an app only within its own day file: apps this file does not
+                // list match none of its slots.
+                for (int i = 0; i < appIds.Count; i++) appIds[i] = -1;
+
                 for (int i = 0; i < ds.Tables["tableApps"].Rows.Count; i++)
                 {
                     string filepath = ds.Tables["tableApps"].Rows[i]["filepath"].ToString();
-                    // An app already collected on an earlier day is skipped, so each file path
-                    // appears once across the period. Its appIds entry is the id from the first
-                    // day it was seen, and later days only add time when they reuse that id.
-                    if (appFilepaths.IndexOf(filepath) >= 0) continue;
-                    
                     int appid = int.Parse(ds.Tables["tableApps"].Rows[i]["appid"].ToString());
+                    // An app already collected on an earlier day is not added again, so each file
+                    // path appears once across the period; its appIds entry takes this file's id.
+                    if (appFilepaths.IndexOf(filepath) >= 0) { appIds[appFilepaths.IndexOf(filepath)] = appid; continue; }
 
                     appFilenames.Add(System.IO.Path.GetFileName(ds.Tables["tableApps"].Rows[i]["filepath"].ToString()));
                     appFilepaths.Add(ds.Tables["tableApps"].Rows[i]["filepath"].ToString());

@@ -16,13 +16,14 @@ namespace ComputerUsageTracker.Tests
 
         /// <summary>
         /// The current user on the 3rd, 4th and 11th, with calc never used; alice on the 4th.
+        /// The 11th numbers its apps anew: calc is 1 and editor 2, notepad's id of the 3rd.
         /// </summary>
         [SetUp]
         public void WriteTwoUsers()
         {
             WriteSummary(User, true, Month.AddDays(2), 7200, null, Month.AddDays(3), 3600, null, Month.AddDays(10), 5400, null);
             WriteDay(User, Month.AddDays(2), Apps, Slots(480, 540, 1).Concat(Slots(540, 570, 1, 2)).ToArray());
-            WriteDay(User, Month.AddDays(10), new[] { Apps[0] }, Slots(600, 630, 1));
+            WriteDay(User, Month.AddDays(10), new[] { Apps[2], Apps[0] }, Slots(600, 630, 2));
             WriteSummary(Alice, false, Month.AddDays(3), 1800, null);
             WriteDay(Alice, Month.AddDays(3), new[] { "C:/Games/game.exe", "C:/Apps/calc.exe" }, Slots(700, 730, 1));
         }
