@@ -1162,7 +1162,8 @@ namespace ComputerUsageTracker
                     int appid = int.Parse(ds.Tables["tableApps"].Rows[i]["appid"].ToString());
                     // An app already collected on an earlier day is not added again, so each file
                     // path appears once across the period; its appIds entry takes this file's id.
-                    if (appFilepaths.IndexOf(filepath) >= 0) { appIds[appFilepaths.IndexOf(filepath)] = appid; continue; }
+                    int known = appFilepaths.IndexOf(filepath);
+                    if (known >= 0) { appIds[known] = appid; continue; }
 
                     appFilenames.Add(System.IO.Path.GetFileName(ds.Tables["tableApps"].Rows[i]["filepath"].ToString()));
                     appFilepaths.Add(ds.Tables["tableApps"].Rows[i]["filepath"].ToString());
