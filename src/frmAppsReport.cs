@@ -260,11 +260,11 @@ namespace ComputerUsageTracker
         {
             int X = e.X;
             int Y = e.Y;
-            if (pic.Image != null)
+            // While the button is held the mouse stays captured, so X and Y can lie outside the
+            // image; only points inside it are looked up.
+            if (pic.Image != null && X >= 0 && Y >= 0 && X < pic.Image.Width && Y < pic.Image.Height)
             {
                 Bitmap bitmap = (Bitmap)pic.Image;
-                // X and Y come straight from the mouse. They are assumed to lie inside the image,
-                // which has the same size as pic.
                 Color color = bitmap.GetPixel(X, Y);
                 if (color.R == Color.ForestGreen.R && color.G == Color.ForestGreen.G && color.B == Color.ForestGreen.B && PixelTimes.ContainsKey(X))
                 {
@@ -294,6 +294,7 @@ namespace ComputerUsageTracker
         {
             appFilepaths.Clear();
             appFilenames.Clear();
+            foreach (Bitmap icon in appIcons) if (icon != null) icon.Dispose();
             appIcons.Clear();
             appIds.Clear();
             appTimes.Clear();
@@ -729,6 +730,7 @@ namespace ComputerUsageTracker
             if (WindowState != FormWindowState.Minimized)
             {
                 // The picture is cleared so DrawReportUsage rebuilds it at the new panel width.
+                if (pic.Image != null) pic.Image.Dispose();
                 pic.Image = null;
                 DrawReportUsage();
                 dpReport.Left = this.Width / 2 - dpReport.Width / 2;
@@ -743,6 +745,7 @@ namespace ComputerUsageTracker
                 InLoading = true;
                 ReportDay = ReportDay.AddDays(1);
                 GetReportUsage(false, ReportDay, UserDomainName, MachineName, UserName);
+                if (pic.Image != null) pic.Image.Dispose();
                 pic.Image = null;
                 DrawReportUsage();
             }
@@ -759,6 +762,7 @@ namespace ComputerUsageTracker
                 InLoading = true;
                 ReportDay = ReportDay.AddDays(-1);
                 GetReportUsage(false, ReportDay, UserDomainName, MachineName, UserName);
+                if (pic.Image != null) pic.Image.Dispose();
                 pic.Image = null;
             }
             finally
@@ -777,6 +781,7 @@ namespace ComputerUsageTracker
             // The picker gives only a date. The time part is set to the configured day start.
             ReportDay = new DateTime(dpReport.Value.Year, dpReport.Value.Month, dpReport.Value.Day, ComputerUsageTracker.Properties.Settings.Default.DayStartHours, ComputerUsageTracker.Properties.Settings.Default.DayStartMins, 0);
             GetReportUsage(false, ReportDay, UserDomainName, MachineName, UserName);
+            if (pic.Image != null) pic.Image.Dispose();
             pic.Image = null;
             DrawReportUsage();
             InLoading = false;
@@ -829,6 +834,7 @@ namespace ComputerUsageTracker
             {
                 InLoading = true;
                 GetReportUsage(false, ReportDay, UserDomainName, MachineName, UserName);
+                if (pic.Image != null) pic.Image.Dispose();
                 pic.Image = null;
                 DrawReportUsage();
             }

@@ -107,6 +107,8 @@ namespace ComputerUsageTracker.Tests
             Mouse(pic, "OnMouseMove", bar);
 
             Assert.AreEqual("08:00:00", Get<ToolTip>(apps, "ToolTip").GetToolTip(pic));
+            // A drag out of the picture keeps the mouse captured there.
+            Assert.DoesNotThrow(() => Mouse(pic, "OnMouseMove", new Point(image.Width + 10, -10)));
         }
 
         [Test]
