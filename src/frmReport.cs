@@ -304,6 +304,7 @@ namespace ComputerUsageTracker
 
                 p1.Dispose();
             }
+            if (pic.Image != null) pic.Image.Dispose();
             pic.Image = bitmap;
         }
 
@@ -338,6 +339,9 @@ namespace ComputerUsageTracker
                                     ReportUsageTimeSpan[k].Minutes.ToString("D2") + ":" +
                                     ReportUsageTimeSpan[k].Seconds.ToString("D2");
             lblReportDay.Text = ReportShortDate[k];
+            // A day without a record has no comment to edit, so the box is emptied and unbound.
+            noComments = null;
+            txtComments.Text = "";
             try
             {
                 XmlNode snode = doc.SelectSingleNode("//tableDays[usageDate/text()=\"" + sReportDates[k] + "\"]");
@@ -385,14 +389,14 @@ namespace ComputerUsageTracker
         {
             FirstReportDay = FirstReportDay.AddDays(-7);
             GetReportUsage(FirstReportDay);
-            DrawReportUsage();
+            ShowDayDetails(SelectedDay);
         }
 
         private void btnNext_Click(object sender, EventArgs e)
         {
             FirstReportDay = FirstReportDay.AddDays(7);
             GetReportUsage(FirstReportDay);
-            DrawReportUsage();
+            ShowDayDetails(SelectedDay);
         }
 
         /// <summary>

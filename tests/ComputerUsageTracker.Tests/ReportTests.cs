@@ -96,14 +96,21 @@ namespace ComputerUsageTracker.Tests
         [Test]
         public void CloseSavesTheCommentEncryptedAndTheReportShowsItAgain()
         {
-            WriteSummary(User, false, Picked, 3600, null);
-            frmReport report = OpenWeek(Picked);
+            WriteSummary(User, false, Picked, 3600, null, Picked.AddDays(14), 3600, "Later");
+            frmReport report = OpenWeek(Picked.AddDays(14));
+            Assert.AreEqual("Later", Text(report, "txtComments"));
+            // The week shown after Previous has no record on the selected day, so nothing is bound.
+            Click(report, "btnPrevious");
+            Assert.AreEqual(ShortDate(Picked.AddDays(7)), Text(report, "lblReportDay"));
+            Assert.IsEmpty(Text(report, "txtComments"));
+            Click(report, "btnPrevious");
             Control(report, "txtComments").Text = "Worked late";
             Click(report, "btnClose");
 
             XmlDocument saved = new XmlDocument();
             saved.LoadXml(EncryptHelper.DecryptString(File.ReadAllText(Path.Combine(DataDir, User + ".xml")), Key));
             Assert.AreEqual("Worked late", saved.SelectSingleNode("//tableDays[usageDate='20250303']/Comments").InnerText);
+            Assert.AreEqual("Later", saved.SelectSingleNode("//tableDays[usageDate='20250317']/Comments").InnerText);
 
             Assert.AreEqual("Worked late", Text(OpenWeek(Picked), "txtComments"));
         }
