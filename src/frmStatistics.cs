@@ -388,6 +388,7 @@ namespace ComputerUsageTracker
             if (cmbSort.SelectedIndex == 2) SortByUsage(true);
             if (cmbSort.SelectedIndex == 3) SortByUsage(false);
 
+            if (pic.Image != null) pic.Image.Dispose();
             pic.Image = null;
             pic.Width = flowLayoutPanel1.Width - 32;
             pic.Height = 100;
@@ -784,8 +785,10 @@ namespace ComputerUsageTracker
                 {
                     g.DrawImage(lst[i], 0, xStart);
                     xStart += lst[i].Height;
+                    lst[i].Dispose();
                 }
             }
+            if (pic.Image != null) pic.Image.Dispose();
             pic.Image = screenshotBitmap;
             pic.Invalidate();
             pic.Refresh();
@@ -1009,6 +1012,7 @@ namespace ComputerUsageTracker
 
             appFilepaths.Clear();
             appFilenames.Clear();
+            foreach (Bitmap icon in appIcons) if (icon != null) icon.Dispose();
             appIcons.Clear();
             appIds.Clear();
             appTimes.Clear();
@@ -1229,7 +1233,7 @@ namespace ComputerUsageTracker
 
                                     // nStart and nEnd track the smallest and largest timeid with a
                                     // matching app on this day; they stay -1 when no row matched,
-                                    // and that -1 is still added to the start and end sums below.
+                                    // and such a day is left out of the start and end sums below.
                                     if (nStart == -1 || nTimeId < nStart) {
                                         nStart = nTimeId;
                                     }
@@ -1252,13 +1256,16 @@ namespace ComputerUsageTracker
                 // StartTimes, EndTimes and StartTimesCount accumulate across every user shown, for
                 // the average labels; the User* fields are reset per user by ShowReport and feed
                 // that user's own start and end times.
-                StartTimes += nStart;
-                EndTimes += nEnd;
+                if (nStart != -1)
+                {
+                    StartTimes += nStart;
+                    EndTimes += nEnd;
 
-                UserStartTimes += nStart;
-                UserEndTimes += nEnd;
-                StartTimesCount++;
-                UserStartTimesCount++;
+                    UserStartTimes += nStart;
+                    UserEndTimes += nEnd;
+                    StartTimesCount++;
+                    UserStartTimesCount++;
+                }
 
 
                 // appTimesCount covers every app collected so far in the period, not only those
