@@ -255,7 +255,7 @@ namespace ComputerUsageTracker
                 // With no recorded days both labels show "0" instead of dividing by zero.
                 if (nDays == 0)
                 {
-                    lblMonhTotal.Text = "0";
+                    lblMonthTotal.Text = "0";
                     lblMonthAverage.Text = "0";
                 }
                 else
@@ -264,7 +264,7 @@ namespace ComputerUsageTracker
                     decimal dNDays = (decimal)nDays;
                     decimal dAllAverage = dNSecs / dNDays;
 
-                    lblMonhTotal.Text = UsageToString(nTotalUsage);
+                    lblMonthTotal.Text = UsageToString(nTotalUsage);
                     lblMonthAverage.Text = UsageToString((int)dAllAverage);
                 }
             }
@@ -309,7 +309,7 @@ namespace ComputerUsageTracker
 
                 if (nDays == 0)
                 {
-                    lblMonhTotal.Text = "0";
+                    lblMonthTotal.Text = "0";
                     lblMonthAverage.Text = "0";
                 }
                 else
@@ -318,7 +318,7 @@ namespace ComputerUsageTracker
                     decimal dNDays = (decimal)nDays;
                     decimal dAllAverage = dNSecs / dNDays;
 
-                    lblMonhTotal.Text = UsageToString(nTotalUsage);
+                    lblMonthTotal.Text = UsageToString(nTotalUsage);
                     lblMonthAverage.Text = UsageToString((int)dAllAverage);
                 }
             }
@@ -1466,7 +1466,7 @@ namespace ComputerUsageTracker
         private void InitializeComponent()
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(frmStatistics));
-            this.lblMonhTotal = new System.Windows.Forms.Label();
+            this.lblMonthTotal = new System.Windows.Forms.Label();
             this.lblTotalMonthDesc = new System.Windows.Forms.Label();
             this.lblMonthAverage = new System.Windows.Forms.Label();
             this.lblAverageMonthDesc = new System.Windows.Forms.Label();
@@ -1487,12 +1487,12 @@ namespace ComputerUsageTracker
             this.label1 = new System.Windows.Forms.Label();
             this.SuspendLayout();
             // 
-            // lblMonhTotal
+            // lblMonthTotal
             // 
-            resources.ApplyResources(this.lblMonhTotal, "lblMonhTotal");
-            this.lblMonhTotal.BackColor = System.Drawing.Color.Transparent;
-            this.lblMonhTotal.ForeColor = System.Drawing.Color.DarkBlue;
-            this.lblMonhTotal.Name = "lblMonhTotal";
+            resources.ApplyResources(this.lblMonthTotal, "lblMonthTotal");
+            this.lblMonthTotal.BackColor = System.Drawing.Color.Transparent;
+            this.lblMonthTotal.ForeColor = System.Drawing.Color.DarkBlue;
+            this.lblMonthTotal.Name = "lblMonthTotal";
             // 
             // lblTotalMonthDesc
             // 
@@ -1632,7 +1632,7 @@ namespace ComputerUsageTracker
             this.Controls.Add(this.label4);
             this.Controls.Add(this.btnExportCSV);
             this.Controls.Add(this.btnExportExcel);
-            this.Controls.Add(this.lblMonhTotal);
+            this.Controls.Add(this.lblMonthTotal);
             this.Controls.Add(this.lblTotalMonthDesc);
             this.Controls.Add(this.lblMonthAverage);
             this.Controls.Add(this.lblAverageMonthDesc);
@@ -1660,7 +1660,7 @@ namespace ComputerUsageTracker
         private System.Windows.Forms.Button btnNext;
         private System.Windows.Forms.Label lblMonthAverage;
         private System.Windows.Forms.Label lblAverageMonthDesc;
-        private System.Windows.Forms.Label lblMonhTotal;
+        private System.Windows.Forms.Label lblMonthTotal;
         private System.Windows.Forms.Label lblTotalMonthDesc;
         private System.Windows.Forms.Button btnExportExcel;
         private System.Windows.Forms.Button btnExportCSV;

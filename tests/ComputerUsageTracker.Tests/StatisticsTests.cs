@@ -46,7 +46,7 @@ namespace ComputerUsageTracker.Tests
             frmStatistics statistics = OpenOn("btnMonthStatistics", Month.AddDays(19));
 
             Assert.AreEqual(Month, Picker(statistics).Value.Date);
-            Assert.AreEqual("04:30:00", Text(statistics, "lblMonhTotal"));
+            Assert.AreEqual("04:30:00", Text(statistics, "lblMonthTotal"));
             Assert.AreEqual("01:30:00", Text(statistics, "lblMonthAverage"));
             Assert.AreEqual("09:00:00", Text(statistics, "lblAverageUsageStartTime"));
             Assert.AreEqual("09:59:00", Text(statistics, "lblAverageUsageEndTime"));
@@ -69,7 +69,7 @@ namespace ComputerUsageTracker.Tests
 
             Assert.AreEqual(weekStart, Picker(statistics).Value.Date);
             Assert.AreEqual("Total Week Usage : ", Text(statistics, "lblTotalMonthDesc"));
-            Assert.AreEqual("03:00:00", Text(statistics, "lblMonhTotal"));
+            Assert.AreEqual("03:00:00", Text(statistics, "lblMonthTotal"));
             Assert.AreEqual("01:30:00", Text(statistics, "lblMonthAverage"));
             Assert.AreEqual("08:00:00", Text(statistics, "lblAverageUsageStartTime"));
             Assert.AreEqual("09:29:00", Text(statistics, "lblAverageUsageEndTime"));
@@ -88,7 +88,7 @@ namespace ComputerUsageTracker.Tests
             Assert.AreEqual(729, month.lstUserEndTime[users.IndexOf("alice")]);
             Assert.AreEqual(540, month.lstUserStartTime[users.IndexOf(Environment.UserName)]);
             Assert.AreEqual(users.Last() == "alice" ? 30 : 120, Get<int>(month, "TotalUsageTime"));
-            Assert.AreEqual("05:00:00", Text(month, "lblMonhTotal"));
+            Assert.AreEqual("05:00:00", Text(month, "lblMonthTotal"));
             Assert.AreEqual("01:15:00", Text(month, "lblMonthAverage"));
             Assert.Greater(Get<PictureBox>(month, "pic").Height, Control(month, "flowLayoutPanel1").ClientSize.Height);
 
@@ -96,7 +96,7 @@ namespace ComputerUsageTracker.Tests
             Assert.AreEqual(2, week.lstUserName.Count);
             Assert.AreEqual(0, week.lstUserStartTime[week.lstUserName.IndexOf("alice")]);
             Assert.AreEqual(week.lstUserName.Last() == "alice" ? 0 : 30, Get<int>(week, "TotalUsageTime"));
-            Assert.AreEqual("01:30:00", Text(week, "lblMonhTotal"));
+            Assert.AreEqual("01:30:00", Text(week, "lblMonthTotal"));
             Assert.AreEqual("01:30:00", Text(week, "lblMonthAverage"));
         }
 
@@ -106,7 +106,7 @@ namespace ComputerUsageTracker.Tests
             frmStatistics statistics = OpenOn("btnMonthStatistics", Month);
 
             Click(statistics, "btnNext");
-            Assert.AreEqual("0", Text(statistics, "lblMonhTotal"));
+            Assert.AreEqual("0", Text(statistics, "lblMonthTotal"));
             Assert.AreEqual("0", Text(statistics, "lblAverageUsageStartTime"));
             Assert.AreEqual("0", Text(statistics, "lblAverageUsageEndTime"));
             Assert.AreEqual(new decimal[] { 0 }, statistics.lstUserStartTime.ToArray());
