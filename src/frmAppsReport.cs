@@ -26,7 +26,7 @@ namespace ComputerUsageTracker
         private String sReportDate = "";
         private XmlDocument doc = null;
         private String docFilepath = "";
-        private XmlNode noComments = null;
+        private XmlNode commentsNode = null;
         private List<String> appFilepaths = new List<String>();
         private List<String> appFilenames = new List<String>();
         private List<Bitmap> appIcons = new List<Bitmap>();

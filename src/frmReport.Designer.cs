@@ -265,7 +265,7 @@ namespace ComputerUsageTracker
         private System.DateTime FirstReportDay = System.DateTime.Now;
         private System.Xml.XmlDocument doc = null;
         private string docFilepath = "";
-        private System.Xml.XmlNode noComments = null;
+        private System.Xml.XmlNode commentsNode = null;
         private int WeekUsage = 0;
         private int MonthUsage = 0;
         private int MaxHours = 12;

@@ -33,16 +33,14 @@ namespace ComputerUsageTracker
         /// </summary>
         private void frmReport_Load(object sender, EventArgs e)
         {
-            DateTime d = DateTime.Now;
-            DateTime d2 = d;
+            DateTime firstDay = DateTime.Now;
             // Runs at most six times, since the weekday repeats every seven days.
-            while (d2.DayOfWeek != DateTimeFormatInfo.CurrentInfo.FirstDayOfWeek)
+            while (firstDay.DayOfWeek != DateTimeFormatInfo.CurrentInfo.FirstDayOfWeek)
             {
-                d2 = d2.AddDays(-1);
+                firstDay = firstDay.AddDays(-1);
             }
-            GetReportUsage(true, d2, UserDomainName, MachineName, UserName);
+            GetReportUsage(true, firstDay, UserDomainName, MachineName, UserName);
             int selectedDay = 0;
-            DateTime d3 = d2;
             for (int i = 0; i < 7; i++)
             {
                 // Both sides are yyyyMMdd keys, so this finds today within the loaded week; day 0
@@ -243,14 +241,12 @@ namespace ComputerUsageTracker
             int vergap = height / (MaxHours + 4);
 
             String str = "";
-            int verlow = 0;
             using (Graphics g = Graphics.FromImage(bitmap))
             {
                 for (int i = 1; i <= 7; i++)
                 {                    
-                    decimal hertagap = vergap;
-                    decimal horhours = (decimal)(ReportUsageTimeSpan[i-1].TotalHours);
-                    decimal lenbar = hertagap * horhours;
+                    decimal barhours = (decimal)ReportUsageTimeSpan[i-1].TotalHours;
+                    decimal lenbar = vergap * barhours;
                     int ibarlen = (int)lenbar;
                     // These rectangles are also used for hit testing in the mouse handlers, so
                     // they must match the drawn bars.
@@ -278,9 +274,9 @@ namespace ComputerUsageTracker
 
                     // The MM/dd date and the short day name are cached for the tooltip and the day
                     // label.
-                    string sdayofweek = ReportDates[i-1].Month.ToString("D2") + "/" + ReportDates[i-1].Day.ToString("D2");
+                    string sdate = ReportDates[i-1].Month.ToString("D2") + "/" + ReportDates[i-1].Day.ToString("D2");
                     string sday = DateTimeFormatInfo.CurrentInfo.GetAbbreviatedDayName(ReportDates[i - 1].DayOfWeek);
-                    str = sdayofweek + "\n" + sday;
+                    str = sdate + "\n" + sday;
                     ReportShortDate[i - 1] = str;
                     g.DrawString(str, Font, Brushes.DarkBlue,
                                 horgap + horgap * 2 * (i - 1),
@@ -340,7 +336,7 @@ namespace ComputerUsageTracker
                                     ReportUsageTimeSpan[k].Seconds.ToString("D2");
             lblReportDay.Text = ReportShortDate[k];
             // A day without a record has no comment to edit, so the box is emptied and unbound.
-            noComments = null;
+            commentsNode = null;
             txtComments.Text = "";
             try
             {
@@ -353,10 +349,10 @@ namespace ComputerUsageTracker
                         node = doc.CreateElement("Comments");
                         snode.AppendChild(node);
                     }
-                    noComments = node;
-                    // noComments is assigned first, because setting Text raises TextChanged, which
-                    // writes into noComments.
-                    txtComments.Text = noComments.InnerText;
+                    commentsNode = node;
+                    // commentsNode is assigned first, because setting Text raises TextChanged,
+                    // which writes into commentsNode.
+                    txtComments.Text = commentsNode.InnerText;
                 }
             }
             catch { }
@@ -379,9 +375,9 @@ namespace ComputerUsageTracker
         /// </summary>
         private void txtComments_TextChanged(object sender, EventArgs e)
         {
-            if (noComments != null)
+            if (commentsNode != null)
             {
-                noComments.InnerText = txtComments.Text; 
+                commentsNode.InnerText = txtComments.Text; 
             }
         }
 
