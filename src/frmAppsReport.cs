@@ -269,8 +269,8 @@ namespace ComputerUsageTracker
                 if (color.R == Color.ForestGreen.R && color.G == Color.ForestGreen.G && color.B == Color.ForestGreen.B && PixelTimes.ContainsKey(X))
                 {
                     TimeSpan tDayStart = new TimeSpan(ComputerUsageTracker.Properties.Settings.Default.DayStartHours, ComputerUsageTracker.Properties.Settings.Default.DayStartMins, 0);
-                    String speakThis = UsageToString((int)(PixelTimes[X] + (decimal)tDayStart.TotalSeconds));
-                    ToolTip.SetToolTip(pic, speakThis);
+                    String tooltipText = UsageToString((int)(PixelTimes[X] + (decimal)tDayStart.TotalSeconds));
+                    ToolTip.SetToolTip(pic, tooltipText);
                 }
                 else
                 {
@@ -527,11 +527,11 @@ namespace ComputerUsageTracker
                 flowLayoutPanel1.Controls.Add(pic);
             }
 
-            int ICONSIZE = 30;
+            int ROW_HEIGHT = 30;
             // Each app row is 30 px high, plus three more rows for the header, the total line and
             // the margin. For example, 4 apps give 210 px. With no apps the minimum is still 90,
             // so the form-height fallback is never used.
-            int totalHeight = ICONSIZE * (appIds.Count + 1 + 1 + 1);
+            int totalHeight = ROW_HEIGHT * (appIds.Count + 1 + 1 + 1);
             if (totalHeight == 0)
             {
                 totalHeight = this.Height;
@@ -541,7 +541,6 @@ namespace ComputerUsageTracker
             pic.Height = height;
             Bitmap bmp = new Bitmap(pic.Width, height);
             int width = pic.Width;
-            int currHeight = pic.Height;
 
 
             using (Graphics gfx = Graphics.FromImage(bmp))
@@ -586,7 +585,6 @@ namespace ComputerUsageTracker
 
                     int vMargin = 30;
                     int currY = 32;
-                    int hBarPadding = 32;
 
                     decimal TimeInDay = (decimal)(24 * 60 * 60);
                     decimal hour = 60 * 60;
@@ -596,19 +594,13 @@ namespace ComputerUsageTracker
                     // The number of slots in 24 hours; for example, 60 s slots give 1440.
                     int numBars = (int)(TimeInDay / idleTime);
 
-                    decimal dBarsWidth = numBars;
-
-                    int startBarsX = hMargin + MaxWidth;
-
-                    // dirtyw is the pixel width of the timeline. A slot maps to barsStart + id ×
-                    // IdleTimeSecs × dirtyw / 86400. For example, with dirtyw 700 and 60 s slots,
-                    // id 720 lands 350 px in.
-                    decimal dirtyw = ((decimal)bmp.Width - (decimal)barsStart);
-                    decimal dw1 = hour * dirtyw;
-                    decimal dw2 = dw1 / TimeInDay;
+                    // timelineWidth is the pixel width of the timeline. A slot maps to barsStart +
+                    // id × IdleTimeSecs × timelineWidth / 86400. For example, with timelineWidth
+                    // 700 and 60 s slots, id 720 lands 350 px in.
+                    decimal timelineWidth = bmp.Width - barsStart;
                     // Pixels per hour are rounded down, so over a day the hour labels drift
                     // slightly left of the bars.
-                    int actualPerHourWidth = (int)dw2;
+                    int actualPerHourWidth = (int)(hour * timelineWidth / TimeInDay);
 
 
 
@@ -633,11 +625,9 @@ namespace ComputerUsageTracker
                     currY += vMargin;
                     gfx.DrawString(TranslateHelper.Translate("Total Usage"), this.Font, Brushes.DarkBlue, new PointF(hMargin, currY + 4));
                     // Total usage is the number of distinct slots times the slot length.
-                    decimal dTotalUsageTime = (decimal)appTotalUsage.Count;
+                    decimal totalUsageSeconds = idleTime * appTotalUsage.Count;
 
-                    decimal DTotalUsageTime = idleTime * dTotalUsageTime;
-
-                    int iTotalUsageTime = (int)DTotalUsageTime;
+                    int iTotalUsageTime = (int)totalUsageSeconds;
 
 
                     TimeSpan tspan = new TimeSpan(0, 0, 0, iTotalUsageTime);
@@ -648,13 +638,7 @@ namespace ComputerUsageTracker
                     {
                         int TimeId = appTotalUsage[j];
 
-                        decimal dTimeId = (decimal)TimeId;
-
-                        decimal dBarUsageTime = dTimeId * idleTime;
-
-                        decimal DBarUsageTime = dBarUsageTime * dirtyw / TimeInDay;
-
-                        int iBarUsageTime = (int)DBarUsageTime;
+                        int iBarUsageTime = (int)(TimeId * idleTime * timelineWidth / TimeInDay);
 
                         gfx.FillRectangle(Brushes.ForestGreen, barsStart + iBarUsageTime, currY, actualBarWidth, 24);
                     }
@@ -668,39 +652,30 @@ namespace ComputerUsageTracker
                             gfx.DrawImage(appIcons[i], new Rectangle(0, currY, 32, 32));
                         }
                         gfx.DrawString(appFilenames[i], this.Font, Brushes.DarkBlue, new PointF(hMargin, currY + 4));
-                        decimal numTimes = (decimal)appTotalTimes[i];
+                        decimal usageSeconds = idleTime * appTotalTimes[i];
 
-                        decimal DUsage = idleTime * numTimes;
-
-                        int numSeconds = (int)DUsage;
-
-                        decimal dp = (decimal)100;
+                        int numSeconds = (int)usageSeconds;
 
                         // The share is measured against the distinct-slot total, not against the
                         // sum of per-app times.
-                        decimal DPercentage = dp * DUsage / DTotalUsageTime;
+                        decimal percentage = 100 * usageSeconds / totalUsageSeconds;
 
-                        var ffghg = new TimeSpan(0, 0, 0, numSeconds);
+                        TimeSpan usageSpan = new TimeSpan(0, 0, 0, numSeconds);
 
-                        String sss = ffghg.Hours.ToString("D2") + ":" + ffghg.Minutes.ToString("D2") + ":" + ffghg.Seconds.ToString("D2");
-                        sss += " ( " + DPercentage.ToString("#0.00") + "% )";
-                        gfx.DrawString(sss, this.Font, Brushes.DarkBlue, new PointF(MaxWidth + hMargin, currY + 4));
+                        String usageText = usageSpan.Hours.ToString("D2") + ":" + usageSpan.Minutes.ToString("D2") + ":" + usageSpan.Seconds.ToString("D2");
+                        usageText += " ( " + percentage.ToString("#0.00") + "% )";
+                        gfx.DrawString(usageText, this.Font, Brushes.DarkBlue, new PointF(MaxWidth + hMargin, currY + 4));
                         for (int k = 0; k < appTimes[i].Count; k++)
                         {
                             int TimeId = appTimes[i][k];
-                            decimal dTimeId = (decimal)TimeId;
-                            decimal dBarUsageTime = dTimeId * idleTime;
-                            decimal DBarUsageTime = dBarUsageTime * dirtyw / TimeInDay;
-                            int iBarUsageTime = (int)DBarUsageTime;
-
-                            decimal dTimeId2 = (decimal)TimeId;
-                            decimal dTimeTime = dTimeId2 * idleTime;
+                            decimal slotSeconds = TimeId * idleTime;
+                            int iBarUsageTime = (int)(slotSeconds * timelineWidth / TimeInDay);
 
                             // Only the first slot drawn at a given X is kept for the tooltip. When
                             // several slots round to one pixel, the earlier one is shown.
                             if (!PixelTimes.ContainsKey(barsStart + iBarUsageTime))
                             {
-                                PixelTimes.Add(barsStart + iBarUsageTime, dTimeTime);
+                                PixelTimes.Add(barsStart + iBarUsageTime, slotSeconds);
                             }
                             gfx.FillRectangle(Brushes.ForestGreen, barsStart + iBarUsageTime, currY, actualBarWidth, 24);
 
