@@ -409,7 +409,6 @@ namespace ComputerUsageTracker
             flowLayoutPanel1.Controls.Add(pic);
             Bitmap bmp = new Bitmap(pic.Width, usedHeight);
             int width = pic.Width;
-            int hh = pic.Height;
             using (Graphics g = Graphics.FromImage(bmp))
             {
                 g.Clear(BackColor);
@@ -445,23 +444,11 @@ namespace ComputerUsageTracker
                     int p = nMaxWidth + iconsize + gap + nTimeWidth;
                     pStart = p;
                     pWidth = barWidth;
-                    ROW_HEIGHT = 30;
 
                     int Y = 32;
 
-                    // t is one day in seconds and tt is one hour. MAX_BAR_WIDTH is the number of
-                    // sampling intervals in a day; with a 60-second interval that is 1440.
-                    decimal t = new decimal(24 * 60 * 60);
-                    decimal tt = new decimal(60 * 60);
                     decimal idt = frmMain.Instance.IdleTimeSecs;
-                    // IdleTimeSecs must be non-zero, or this division throws.
-                    int MAX_BAR_WIDTH = (int) (t/idt);
-                    decimal mbw = MAX_BAR_WIDTH;
                     int BAR_LEFT = iconsize + nMaxWidth;
-                    decimal barw = barWidth;
-                    decimal wid = tt * barw / t;
-                    int bw = (int) wid;
-                    int hGap = Math.Max(1, barWidth / (MAX_BAR_WIDTH));
 
                     Pen penDot = new Pen(Color.DarkGray);
                     penDot.DashStyle = DashStyle.Dot;
@@ -474,11 +461,10 @@ namespace ComputerUsageTracker
 
                     g.DrawString(TranslateHelper.Translate("Total Usage"), Font, Brushes.DarkBlue, new PointF(iconsize, Y + (4)));
 
-                    decimal tsec = (decimal)TotalUsageTime;
                     // TotalUsageTime counts intervals, so multiplying by IdleTimeSecs gives
                     // seconds; 120 intervals at 60 s make 7200 s.
-                    decimal tmp1 = idt * tsec;
-                    int tsecs = (int) tmp1;
+                    decimal totalSeconds = idt * TotalUsageTime;
+                    int tsecs = (int)totalSeconds;
                     TimeSpan ts = new TimeSpan(0, 0, 0, tsecs);
                     string sTotalUsage = ts.Days.ToString() + ":" +
                                          ts.Hours.ToString("D2") + ":" +
@@ -494,16 +480,14 @@ namespace ComputerUsageTracker
                     for (int i = 0; i < appTopIcons.Count; i++)
                     {
                         if (appTopIcons[i] != null)
-                            g.DrawImage(appTopIcons[i], new Rectangle(0, Y, 32, 32));
+                            g.DrawImage(appTopIcons[i], new Rectangle(0, Y, iconsize, iconsize));
                         g.DrawString(appTopFilenames[i], Font, Brushes.DarkBlue, new PointF(iconsize, Y + (4)));
 
-                        decimal tt1 = (decimal) appTopTotalTimes[i];
-                        decimal tmp = idt * tt1;
-                        int sec = (int) tmp;
-                        decimal hch = new decimal(100);
-                        // Each app's share is taken against the total seconds; when tmp1 is zero
-                        // this division throws.
-                        decimal perc = (hch*tmp/tmp1);
+                        decimal appSeconds = idt * appTopTotalTimes[i];
+                        int sec = (int)appSeconds;
+                        // Each app's share is taken against the total seconds; when totalSeconds is
+                        // zero this division throws.
+                        decimal perc = 100 * appSeconds / totalSeconds;
 
                         ts = new TimeSpan(0, 0, 0, sec);
                         string totalUsage = ts.Days.ToString() + ":" +
@@ -539,10 +523,11 @@ namespace ComputerUsageTracker
         }
 
         /// <summary>
-        /// Draws one user's block for the all-users views and returns it for stacking. km indexes
-        /// lstUserStartTime and lstUserEndTime, which must already hold an entry for this user.
+        /// Draws one user's block for the all-users views and returns it for stacking. userIndex
+        /// indexes lstUserStartTime and lstUserEndTime, which must already hold an entry for this
+        /// user.
         /// </summary>
-        Bitmap DrawReportUsageUser(int km)
+        Bitmap DrawReportUsageUser(int userIndex)
         {
             if (cmbSort.SelectedIndex == 0) SortByFilename(true);
             else if (cmbSort.SelectedIndex == 1) SortByFilename(false);
@@ -563,7 +548,6 @@ namespace ComputerUsageTracker
 
             Bitmap bmp = new Bitmap(pic.Width, usedHeight);
             int width = pic.Width;
-            int hh = pic.Height;
             using (Graphics g = Graphics.FromImage(bmp))
             {
                 g.Clear(BackColor);
@@ -572,14 +556,13 @@ namespace ComputerUsageTracker
                 penDot.DashStyle = DashStyle.Dot;
 
                 int Y1 = 0;
-                int ROW_HEIGHT1 = 30;
                 g.DrawLine(penDot, 32, Y1, width, Y1);
 
-                Y1 += ROW_HEIGHT1;
+                Y1 += ROW_HEIGHT;
 
                 g.DrawString(TranslateHelper.Translate("User") + " : " + UserName + "-" + UserDomainName + "-" + MachineName, Font,
                              Brushes.DarkBlue, new PointF(0, Y1 + (4)));
-                Y1 += ROW_HEIGHT1;
+                Y1 += ROW_HEIGHT;
 
                 if (appTopIcons.Count == 0)
                 {
@@ -611,32 +594,22 @@ namespace ComputerUsageTracker
                     pStart = p;
                     pWidth = barWidth;
 
-                    ROW_HEIGHT = 30;
                     int Y = 32;
                     Y += ROW_HEIGHT;
 
-                    decimal t = new decimal(24 * 60 * 60);
-                    decimal tt = new decimal(60 * 60);
                     decimal idt = frmMain.Instance.IdleTimeSecs;
-                    int MAX_BAR_WIDTH = (int)(t / idt);
-                    decimal mbw = MAX_BAR_WIDTH;
                     int BAR_LEFT = iconsize + nMaxWidth;
-                    decimal barw = barWidth;
-                    decimal wid = tt * barw / t;
-                    int bw = (int)wid;
-                    int hGap = Math.Max(1, barWidth / (MAX_BAR_WIDTH));
 
                     g.DrawString(TranslateHelper.Translate("Usage Start Time") + " : " + 
-                                 GetUsageStartTime(km) + " - " + TranslateHelper.Translate("Usage End Time") + " : " + GetUsageEndTime(km), Font, Brushes.DarkBlue,
+                                 GetUsageStartTime(userIndex) + " - " + TranslateHelper.Translate("Usage End Time") + " : " + GetUsageEndTime(userIndex), Font, Brushes.DarkBlue,
                                  new PointF(iconsize, Y + (4)));
                     Y += ROW_HEIGHT;
 
 
                     g.DrawString(TranslateHelper.Translate("Total Usage"), Font, Brushes.DarkBlue, new PointF(iconsize, Y + (4)));
 
-                    decimal tsec = (decimal)TotalUsageTime;
-                    decimal tmp1 = idt * tsec;
-                    int tsecs = (int)tmp1;
+                    decimal totalSeconds = idt * TotalUsageTime;
+                    int tsecs = (int)totalSeconds;
                     TimeSpan ts = new TimeSpan(0, 0, 0, tsecs);
                     string sTotalUsage = ts.Days.ToString() + ":" +
                                          ts.Hours.ToString("D2") + ":" +
@@ -651,14 +624,12 @@ namespace ComputerUsageTracker
                     for (int i = 0; i < appTopIcons.Count; i++)
                     {
                         if (appTopIcons[i] != null)
-                            g.DrawImage(appTopIcons[i], new Rectangle(0, Y, 32, 32));
+                            g.DrawImage(appTopIcons[i], new Rectangle(0, Y, iconsize, iconsize));
                         g.DrawString(appTopFilenames[i], Font, Brushes.DarkBlue, new PointF(iconsize, Y + (4)));
 
-                        decimal tt1 = (decimal) appTopTotalTimes[i];
-                        decimal tmp = idt*tt1;
-                        int sec = (int) tmp;
-                        decimal hch = new decimal(100);
-                        decimal perc = (hch*tmp/tmp1);
+                        decimal appSeconds = idt * appTopTotalTimes[i];
+                        int sec = (int)appSeconds;
+                        decimal perc = 100 * appSeconds / totalSeconds;
 
                         ts = new TimeSpan(0, 0, 0, sec);
                         string totalUsage = ts.Days.ToString() + ":" +
@@ -668,14 +639,6 @@ namespace ComputerUsageTracker
                         totalUsage += " ( " + perc.ToString("#0.00") + "% )";
 
                         g.DrawString(totalUsage, Font, Brushes.DarkBlue, new PointF(BAR_LEFT, Y + (4)));
-                        decimal ht1 = t;
-                        decimal ht2 = barw;
-                        // appTotalTimes is indexed by i, which walks the sorted top-ten order; the
-                        // bar width worked out here is not drawn.
-                        decimal width1 = (decimal) appTotalTimes[i];
-                        decimal wid1 = width1*ht2/ht1;
-
-                        int bar_Width = (int) wid1;
                         Y += ROW_HEIGHT;
                         g.DrawLine(penDot, 32, Y, width, Y);
                     }
@@ -699,30 +662,24 @@ namespace ComputerUsageTracker
         {
             decimal idt = frmMain.Instance.IdleTimeSecs;
 
-            decimal n1 = lstUserStartTime[k];
-            decimal n2 = n1 * idt;
+            decimal seconds = lstUserStartTime[k] * idt;
 
             int nHoursMins = (Properties.Settings.Default.DayStartHours * 60 * 60) +
                              (Properties.Settings.Default.DayStartMins * 60);
-            decimal n3 = (decimal)nHoursMins;
 
-            decimal n4 = n2 + n3;
-            return UsageToString((int)n4);
+            return UsageToString((int)(seconds + nHoursMins));
         }
 
         string GetUsageEndTime(int k)
         {
             decimal idt = frmMain.Instance.IdleTimeSecs;
 
-            decimal n1 = lstUserEndTime[k];
-            decimal n2 = n1 * idt;
+            decimal seconds = lstUserEndTime[k] * idt;
 
             int nHoursMins = (Properties.Settings.Default.DayStartHours*60*60) +
                              (Properties.Settings.Default.DayStartMins*60);
-            decimal n3 = (decimal) nHoursMins;
 
-            decimal n4 = n2 + n3;
-            return UsageToString((int) n4);
+            return UsageToString((int)(seconds + nHoursMins));
         }
 
         /// <summary>
@@ -776,20 +733,20 @@ namespace ComputerUsageTracker
         void DrawWholeImage(System.Collections.Generic.List<Bitmap> lst, int totalHeight)
         {
             pic.Width = flowLayoutPanel1.Width - 32;
-            Bitmap screenshotBitmap = new Bitmap(pic.Width, totalHeight);
+            Bitmap wholeBitmap = new Bitmap(pic.Width, totalHeight);
 
-            int xStart = 0;
-            using (Graphics g = Graphics.FromImage(screenshotBitmap))
+            int yStart = 0;
+            using (Graphics g = Graphics.FromImage(wholeBitmap))
             {
                 for (int i = 0; i < lst.Count; i++)
                 {
-                    g.DrawImage(lst[i], 0, xStart);
-                    xStart += lst[i].Height;
+                    g.DrawImage(lst[i], 0, yStart);
+                    yStart += lst[i].Height;
                     lst[i].Dispose();
                 }
             }
             if (pic.Image != null) pic.Image.Dispose();
-            pic.Image = screenshotBitmap;
+            pic.Image = wholeBitmap;
             pic.Invalidate();
             pic.Refresh();
 
@@ -798,7 +755,7 @@ namespace ComputerUsageTracker
             if (pic.Parent == flowLayoutPanel1) flowLayoutPanel1.Controls.Remove(pic);
             // Unlike the single-user view, the box here can grow past the panel height, which lets
             // the panel scroll through all users.
-            pic.Height = Math.Max(flowLayoutPanel1.Height, xStart);
+            pic.Height = Math.Max(flowLayoutPanel1.Height, yStart);
             flowLayoutPanel1.Controls.Add(pic);
         }
 
