@@ -237,8 +237,8 @@ namespace ComputerUsageTracker
 
                         if (node != null)
                         {
-                            string strDays = node.ChildNodes[1].InnerText;
-                            int nUsage = int.Parse(strDays);
+                            string strUsage = node.ChildNodes[1].InnerText;
+                            int nUsage = int.Parse(strUsage);
 
                             // Only days that have a record count toward nDays, so the average is
                             // per recorded day, not per calendar day. For example, 3 recorded days
@@ -260,9 +260,7 @@ namespace ComputerUsageTracker
                 }
                 else
                 {
-                    decimal dNSecs = (decimal)nTotalUsage;
-                    decimal dNDays = (decimal)nDays;
-                    decimal dAllAverage = dNSecs / dNDays;
+                    decimal dAllAverage = (decimal)nTotalUsage / nDays;
 
                     lblMonthTotal.Text = UsageToString(nTotalUsage);
                     lblMonthAverage.Text = UsageToString((int)dAllAverage);
@@ -295,8 +293,8 @@ namespace ComputerUsageTracker
 
                         if (node != null)
                         {
-                            string strDays = node.ChildNodes[1].InnerText;
-                            int nUsage = int.Parse(strDays);
+                            string strUsage = node.ChildNodes[1].InnerText;
+                            int nUsage = int.Parse(strUsage);
 
                             nTotalUsage += nUsage;
                             ++nDays;
@@ -314,9 +312,7 @@ namespace ComputerUsageTracker
                 }
                 else
                 {
-                    decimal dNSecs = (decimal)nTotalUsage;
-                    decimal dNDays = (decimal)nDays;
-                    decimal dAllAverage = dNSecs / dNDays;
+                    decimal dAllAverage = (decimal)nTotalUsage / nDays;
 
                     lblMonthTotal.Text = UsageToString(nTotalUsage);
                     lblMonthAverage.Text = UsageToString((int)dAllAverage);
@@ -715,7 +711,6 @@ namespace ComputerUsageTracker
                         int k = filename.IndexOf("_", end + 1);
                         if (k < 0)
                         {
-                            string pfilename = filename.Substring(0, filename.Length - 4);
                             username = filename.Substring(end + 1, filename.Length - 4 - end - 1);
                             lstUserDomainName.Add(userdomainname);
                             lstMachineName.Add(machineName);
@@ -808,11 +803,8 @@ namespace ComputerUsageTracker
                     }
                     else
                     {
-                        decimal startTimes = (decimal)UserStartTimes;
-                        decimal endTimes = (decimal)UserEndTimes;
-                        decimal sc = (decimal)UserStartTimesCount;
-                        decimal avgStartTime = startTimes / sc;
-                        decimal avgEndTime = endTimes / sc;
+                        decimal avgStartTime = (decimal)UserStartTimes / UserStartTimesCount;
+                        decimal avgEndTime = (decimal)UserEndTimes / UserStartTimesCount;
 
                         lstUserStartTime.Add(avgStartTime);
                         lstUserEndTime.Add(avgEndTime);
@@ -845,11 +837,8 @@ namespace ComputerUsageTracker
                     }
                     else
                     {
-                        decimal startTimes = (decimal)UserStartTimes;
-                        decimal endTimes = (decimal)UserEndTimes;
-                        decimal sc = (decimal)UserStartTimesCount;
-                        decimal avgStartTime = startTimes / sc;
-                        decimal avgEndTime = endTimes / sc;
+                        decimal avgStartTime = (decimal)UserStartTimes / UserStartTimesCount;
+                        decimal avgEndTime = (decimal)UserEndTimes / UserStartTimesCount;
 
                         lstUserStartTime.Add(avgStartTime);
                         lstUserEndTime.Add(avgEndTime);
@@ -879,11 +868,8 @@ namespace ComputerUsageTracker
                 }
                 else
                 {
-                    decimal startTimes = (decimal) UserStartTimes;
-                    decimal endTimes = (decimal) UserEndTimes;
-                    decimal sc = (decimal) UserStartTimesCount;
-                    decimal avgStartTime = startTimes/sc;
-                    decimal avgEndTime = endTimes/sc;
+                    decimal avgStartTime = (decimal)UserStartTimes / UserStartTimesCount;
+                    decimal avgEndTime = (decimal)UserEndTimes / UserStartTimesCount;
 
                     lstUserStartTime.Add(avgStartTime);
                     lstUserEndTime.Add(avgEndTime);
@@ -897,24 +883,19 @@ namespace ComputerUsageTracker
             {
                 decimal idt = frmMain.Instance.IdleTimeSecs;
 
-                decimal startTimes = (decimal) StartTimes;
-                decimal startTimesCount = (decimal) StartTimesCount;
                 // The averages are in intervals, so they are scaled by IdleTimeSecs and shifted by
                 // the configured day start into a clock time.
-                decimal avgStartTime = idt * startTimes / startTimesCount;
+                decimal avgStartTime = idt * StartTimes / StartTimesCount;
 
 
-                decimal seconds = (decimal)((3600 * Properties.Settings.Default.DayStartHours) +
-                                             (60 * Properties.Settings.Default.DayStartMins));
-                decimal avgStartTime1 = avgStartTime + seconds;
-                lblAverageUsageStartTime.Text = UsageToString((int) avgStartTime1);
+                decimal seconds = (3600 * Properties.Settings.Default.DayStartHours) +
+                                  (60 * Properties.Settings.Default.DayStartMins);
+                lblAverageUsageStartTime.Text = UsageToString((int)(avgStartTime + seconds));
 
 
-                decimal endTimes = (decimal) EndTimes;
-                decimal avgEndTime = idt * endTimes / startTimesCount;
+                decimal avgEndTime = idt * EndTimes / StartTimesCount;
 
-                decimal avgEndTime1 = avgEndTime + seconds;
-                lblAverageUsageEndTime.Text = UsageToString((int) avgEndTime1);
+                lblAverageUsageEndTime.Text = UsageToString((int)(avgEndTime + seconds));
             }
             else
             {
@@ -1018,7 +999,6 @@ namespace ComputerUsageTracker
                 int max = 0;
                 int index = 0;
                 int oldmax = 1000000000;
-                int oldIndex = -1;
                 // Picks up to ten apps by repeated maximum search. The IndexOf check on
                 // appTopFilepaths keeps ties from being chosen twice, and oldmax keeps each pick
                 // no larger than the one before.
@@ -1036,7 +1016,6 @@ namespace ComputerUsageTracker
                         }
                     }
                     oldmax = max;
-                    oldIndex = index;
                     appTopFilenames.Add(appFilenames[index]);
                     appTopFilepaths.Add(appFilepaths[index]);
                     appTopIcons.Add(appIcons[index]);
@@ -1071,7 +1050,6 @@ namespace ComputerUsageTracker
                 int max = 0;
                 int index = 0;
                 int oldmax = 1000000000;
-                int oldIndex = index;
                 for (int j = 0; (j < newN) && (j < appFilepaths.Count); j++)
                 {
                     max = -1;
@@ -1085,7 +1063,6 @@ namespace ComputerUsageTracker
                         }
                     }
                     oldmax = max;
-                    oldIndex = index;
                     appTopFilenames.Add(appFilenames[index]);
                     appTopFilepaths.Add(appFilepaths[index]);
                     appTopIcons.Add(appIcons[index]);
