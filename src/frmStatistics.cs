@@ -1278,8 +1278,8 @@ namespace ComputerUsageTracker
                 minVal = appTopFilenames[i]; //set minval to current item in array
                 lowindex = i;
 
-                //step 2 - start the inner loop, looking for lower values than minval starting with 
-                //         next element in array, if found new minval found
+                // start the inner loop, looking for lower values than minval starting with 
+                // next element in array, if found new minval found
 
                 for (int j = 0; j < appTopFilenames.Count; j++)
                 {
@@ -1291,9 +1291,9 @@ namespace ComputerUsageTracker
                     }
                 }
 
-                //step 3 - after completion of inner loop we know the next lowest value and its array location
-                //         perform swap  
-                //         move current array element lowest array value found in this pass 
+                // after completion of inner loop we know the next lowest value and its array location
+                // perform swap  
+                // move current array element lowest array value found in this pass 
 
                 string swapString = appTopFilenames[lowindex];
                 appTopFilenames.RemoveAt(lowindex);
@@ -1330,8 +1330,8 @@ namespace ComputerUsageTracker
                 minVal = appTopTotalTimes[i]; //set minval to current item in array
                 lowindex = i;
 
-                //step 2 - start the inner loop, looking for lower values than minval starting with 
-                //         next element in array, if found new minval found
+                // start the inner loop, looking for lower values than minval starting with 
+                // next element in array, if found new minval found
 
                 for (int j = 0; j < appTopFilenames.Count; j++)
                 {
@@ -1343,9 +1343,9 @@ namespace ComputerUsageTracker
                     }
                 }
 
-                //step 3 - after completion of inner loop we know the next lowest value and its array location
-                //         perform swap  
-                //         move current array element lowest array value found in this pass 
+                // after completion of inner loop we know the next lowest value and its array location
+                // perform swap  
+                // move current array element lowest array value found in this pass 
 
                 string swapString = appTopFilenames[lowindex];
                 appTopFilenames.RemoveAt(lowindex);
