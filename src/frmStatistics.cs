@@ -78,8 +78,8 @@ namespace ComputerUsageTracker
             lblTitle.Left = Width / 2 - lblTitle.Width / 2;
         }
 
-        public frmStatistics(string userDomainName, string machineName, string userName, StatisticsEnum statenm)
-            : this(statenm)
+        public frmStatistics(string userDomainName, string machineName, string userName, StatisticsEnum statenum)
+            : this(statenum)
         {
             UserDomainName = userDomainName;
             MachineName = machineName;
