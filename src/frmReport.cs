@@ -221,11 +221,6 @@ namespace ComputerUsageTracker
             }
         }
 
-        private void DrawReportUsage()
-        {
-            DrawReportUsage(-1);
-        }
-
         /// <summary>
         /// The width is split into 15 slots so the seven bars and their gaps fit. vergap is the
         /// pixel height of one hour. For example, a height of 300 with MaxHours 8 gives 25 px per
